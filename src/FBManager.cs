@@ -93,7 +93,7 @@ public class FBManager : MonoBehaviour
                 }
             }
 
-            Master.general.loginMode = LOGINMODE.LOGINFB;
+            Master.general.loginMode = LOGINMODE.FACEBOOK;
             GetEmailAndName(onDoneGetName);
             GetAvatar(onDoneGetAvatar);
             GetFriendsFb(onDoneGetFriend);

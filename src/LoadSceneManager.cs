@@ -47,7 +47,7 @@ public class LoadSceneManager : MonoBehaviour
     /// Order is cover in, then load the scene, then uncover. onDone runs only after the uncover
     /// tween ends.
     /// </summary>
-    public void LoadScene(string nameScene, bool isPhoton, float time = General.timeLoadBG, System.Action onDone = null)
+    public void LoadScene(string nameScene, bool isPhoton = false, float time = General.timeLoadBG, System.Action onDone = null)
     {
         EffectLoadScene(true, time, () => {
             StartCoroutine(LoadSceneIE(nameScene, isPhoton, ()=> {
@@ -90,7 +90,7 @@ public class LoadSceneManager : MonoBehaviour
             GetComponent<Image>().raycastTarget = true;
             switch (Master.databaseManager.gameMode)
             {
-                case GAMEMODE.DEFAULT:
+                case GAMEMODE.NORMAL:
                     DOTweenManager.TweenFadeImage(this.gameObject, 0, 1, time, null, Ease.InOutQuad);
                     DOTweenManager.TweenMove(left.GetChild(0).gameObject, left.GetChild(2).position, left.GetChild(1).position, time, null, Ease.InOutQuad);
                     DOTweenManager.TweenMove(right.GetChild(0).gameObject, right.GetChild(2).position, right.GetChild(1).position, time, null, Ease.InOutQuad);
@@ -116,7 +116,7 @@ public class LoadSceneManager : MonoBehaviour
             // from positions they were never at.
             switch (Master.databaseManager.gameMode)
             {
-                case GAMEMODE.DEFAULT:
+                case GAMEMODE.NORMAL:
                     DOTweenManager.TweenFadeImage(this.gameObject, 1, 0, time, null, Ease.InOutQuad);
                     DOTweenManager.TweenMove(left.GetChild(0).gameObject, left.GetChild(1).position, left.GetChild(2).position, time, null, Ease.InOutQuad);
                     DOTweenManager.TweenMove(right.GetChild(0).gameObject, right.GetChild(1).position, right.GetChild(2).position, time, null, Ease.InOutQuad);
@@ -140,7 +140,7 @@ public class LoadSceneManager : MonoBehaviour
     {
         // Bot matches load Menu directly. Networked matches only leave the Photon room here, and
         // outside a room nothing happens.
-        if (Master.general.playMode == PLAYMODE.PLAYWITHBOT) //For playmode play with bot
+        if (Master.general.playMode == PLAYMODE.AI) //For playmode play with AI
         {
             LoadScene("Menu", false);
         }

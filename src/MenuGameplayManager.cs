@@ -59,9 +59,9 @@ public class MenuGameplayManager : MonoBehaviour
         resultPanel.SetActive(false);
         requestPanel.SetActive(false);
         warningPanel.SetActive(false);
-        // PvE uses index 0 of each win sprite array and every other mode uses index 1, so each
+        // NORMAL uses index 0 of each win sprite array and every other mode uses index 1, so each
         // array needs at least two entries.
-        int gameOverIndex = SceneControl.Instance.gameplayMode == SceneControl.GameplayMode.PvE ? 0 : 1;
+        int gameOverIndex = SceneControl.Instance.gameplayMode == GAMEMODE.NORMAL ? 0 : 1;
         Master.GetChildByName(objWin, "win_rainbow").GetComponent<Image>().sprite = Master.gameAsset.winRainbow[gameOverIndex];
         Master.GetChildByName(objWin, "win star 1").GetComponent<Image>().sprite = Master.gameAsset.winStar0[gameOverIndex];
         Master.GetChildByName(objWin, "win star 2").GetComponent<Image>().sprite = Master.gameAsset.winStar1[gameOverIndex];

@@ -29,7 +29,7 @@ namespace Gameplay
 
 			// The object stays in the scene in other modes but is switched off, so Start never
 			// runs and no spawn hooks get installed.
-			if (Master.general.playMode != MODEPLAY.PVE)
+			if (Master.general.playMode != PLAYMODE.AI)
 				gameObject.SetActive(false);
 		}
 
@@ -40,7 +40,7 @@ namespace Gameplay
 			// The computer has no network delay, so its side counts as already sent from the
 			// start.
 			SceneControl.Instance.isCompetitorSendDone = true;
-			if (Master.general.loginMode == LOGINMODE.OFFLINE)
+			if (Master.general.loginMode == LOGINMODE.GUEST)
 			{
 				RandomLevelAI();
 			}

@@ -79,7 +79,7 @@ namespace Gameplay
 				{
 					EffectColliSheep(sheepCollider.lane);
 				}
-				else if (sheepCollider.state == STATESHEEP.NOLMAL_FOLLOW)
+				else if (sheepCollider.state == STATESHEEP.NOTFIRST)
 				{			
 					EffectColliSheep(sheepCollider.lane);
 				}

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Gameplay
 {
-    public class SceneControl : MonoBehaviour
+    public class SceneControl : UnityEngine.MonoBehaviour
     {
         public static SceneView sceneView;
         public static SceneViewNetwork sceneViewNetwork;
@@ -126,7 +126,7 @@ namespace Gameplay
             Master.general.isGameplay = true;
             Master.playerNetwork.onOtherLeft += OnOtherLeft;
             InitializeGameplay();
-            if (Master.general.playMode == PlayMode.Offline)
+            if (Master.general.playMode == PLAYMODE.AI)
                 StartCoroutine(Master.WaitAndDoIE(0.2f, SetupStartGame));
 
             switch (gameplayMode)
@@ -458,7 +458,7 @@ namespace Gameplay
 
         public void StopSheepInMap()
         {
-            if (Master.general.playMode == PlayMode.Offline)
+            if (Master.general.playMode == PLAYMODE.AI)
             {
                 if (spawnCorou != null)
                     StopCoroutine(spawnCorou);

@@ -20,8 +20,8 @@ namespace Gameplay
                 SceneControl.sceneControlNetwork = this;
             else
                 Destroy(gameObject);
-            // Offline play disables this object, so no RPCs or network hooks are set up.
-            if (Master.general.playMode == PlayMode.Offline)
+            // AI play disables this object, so no RPCs or network hooks are set up.
+            if (Master.general.playMode == PLAYMODE.AI)
                 gameObject.SetActive(false);
         }
 

@@ -83,7 +83,7 @@ namespace PUNPackage
             // every disconnect.
             PhotonNetwork.ConnectToRegion(Master.lobbyNetwork.EnumRegion, Master.lobbyNetwork.version);
 
-            if(Master.general.loginMode == LOGINMODE.LOGIN)
+            if(Master.general.loginMode == LOGINMODE.FACEBOOK)
             {
                 PhotonNetwork.playerName = Master.fbManager.idUser;
             }

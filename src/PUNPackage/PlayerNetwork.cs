@@ -61,8 +61,8 @@ namespace PUNPackage
 
         void OnSceneFinishedLoading (Scene scene, LoadSceneMode mode)
         {
-            // Offline play skips the load handshake entirely.
-            if(Master.general.playMode == PlayMode.OFFLINE)
+            // AI play skips the load handshake entirely.
+            if(Master.general.playMode == PLAYMODE.AI)
             {
                 return;
             }
