@@ -1,6 +1,96 @@
+using System;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start: builds the boot scene, runs the player loop until the menu is up, then reads typed
+/// commands that stand in for the player's touches and keys and for the menu's own buttons.
+/// </summary>
 public static class Program
 {
     public static void Main(string[] args)
     {
+        Layouts.Start();
+        EngineLoop.RunUntil(() => EngineLoop.ActiveScene == "Menu" && EngineLoop.Find("Menu") != null, 120);
+        EngineLoop.Run(1);
+        Console.WriteLine(Show("Menu"));
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            if (line.Trim() == "quit") break;
+            if (line.Trim().Length == 0) continue;
+            var reply = Command(line.Trim());
+            if (reply.Length > 0) Console.WriteLine(reply);
+        }
+    }
+
+    /// <summary>Carries out one command and says what there is to say about it.</summary>
+    public static string Command(string line)
+    {
+        var parts = line.Split(new[] { ' ' }, 2);
+        var rest = parts.Length > 1 ? parts[1] : "";
+        GameObject target;
+        switch (parts[0])
+        {
+            case "click":
+                if ((target = Live(rest)) == null) return "no active object named " + rest;
+                EngineLoop.Click(target);
+                break;
+            case "type":
+                var words = rest.Split(new[] { ' ' }, 2);
+                var field = EngineLoop.Find(words[0])?.GetComponent<InputField>();
+                if (field == null) return "no input field named " + words[0];
+                field.text = words.Length > 1 ? words[1] : "";
+                break;
+            case "key":
+                if (!Enum.TryParse(rest, true, out KeyCode key)) return "no key " + rest;
+                EngineLoop.PressKey(key);
+                break;
+            case "wait":
+                if (!float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds)) return "wait SECONDS";
+                EngineLoop.Run(seconds);
+                return "";
+            case "show":
+                return Show(rest);
+            case "mode":
+                if (!Enum.TryParse(rest, true, out PLAYMODE mode)) return "modes: " + string.Join(", ", Enum.GetNames(typeof(PLAYMODE)));
+                Master.general.playMode = mode;
+                return "play mode " + mode;
+            case "load":
+                Master.loadSceneManager.LoadScene(rest);
+                break;
+            default:
+                return "commands: click NAME, type NAME TEXT, key KEY, wait SECONDS, show NAME, mode PLAYMODE, load SCENE, quit";
+        }
+        EngineLoop.Step();
+        return "";
+    }
+
+    static GameObject Live(string name)
+    {
+        return EngineLoop.Roots().Where(r => r.activeInHierarchy).SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
+    }
+
+    /// <summary>The names, active flags and texts of a subtree.</summary>
+    public static string Show(string name)
+    {
+        var root = EngineLoop.Find(name);
+        if (root == null) return "no object named " + name;
+        var text = new StringBuilder();
+        Write(root.transform, 0, text);
+        return text.ToString().TrimEnd();
+    }
+
+    static void Write(Transform node, int depth, StringBuilder text)
+    {
+        var go = node.gameObject;
+        text.Append(new string(' ', depth * 2)).Append(go.name);
+        if (!go.activeSelf) text.Append(" (inactive)");
+        var words = go.GetComponent<Text>()?.text ?? go.GetComponent<TMPro.TextMeshProUGUI>()?.text ?? go.GetComponent<InputField>()?.text;
+        if (!string.IsNullOrEmpty(words)) text.Append(": \"").Append(words).Append('"');
+        text.AppendLine();
+        for (int i = 0; i < node.childCount; i++) Write(node.GetChild(i), depth + 1, text);
     }
 }

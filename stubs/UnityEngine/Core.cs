@@ -79,7 +79,7 @@ namespace UnityEngine
         {
             if (active == value) return;
             active = value;
-            EngineLoop.Sync(this);
+            if (!EngineLoop.IsBuilding) EngineLoop.Sync(this);
         }
 
         public bool CompareTag(string value) { return tag == value; }
