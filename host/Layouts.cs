@@ -157,10 +157,11 @@ public static class Layouts
         With<Image>(load).raycastTarget = false;
         foreach (var side in new[] { "left", "right", "down" })
         {
+            float awayX = side == "left" ? -1000 : side == "right" ? 1000 : 0, awayY = side == "down" ? -1000 : 0;
             var holder = Node(side + " cloud bg", load.transform);
-            Picture(side + " cloud", holder.transform);
+            Picture(side + " cloud", holder.transform, awayX, awayY);
             Node(side + " covered", holder.transform);
-            Node(side + " away", holder.transform, side == "left" ? -1000 : side == "right" ? 1000 : 0, side == "down" ? -1000 : 0);
+            Node(side + " away", holder.transform, awayX, awayY);
         }
         Picture("cover noel", load.transform);
         With<LoadSceneManager>(load);

@@ -86,8 +86,19 @@ public class MenuGameplayManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The asked side reads the rematch request and gets the answer buttons; the asking side waits
+    /// for an answer. The cover goes up with the panel.
+    /// </summary>
     public void DisplayRequestPlayAgainPanel(bool isRequestedPlayer, bool open = true)
     {
+        if (open)
+        {
+            notiText_Request.text = isRequestedPlayer ? "Your opponent wants to play again!" : "Waiting for your opponent...";
+            btnRequestPanel.gameObject.SetActive(isRequestedPlayer);
+            coverPanel.SetActive(true);
+        }
+        DOTweenManager.ScalePanel(requestPanel, open);
     }
 
     /// <summary>

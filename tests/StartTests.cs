@@ -1,0 +1,44 @@
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void BootsToTheMenuBehindTheCloudCoverAndSetsUpTheAds()
+    {
+        Play.Boot();
+        Assert.True(Master.databaseManager.isDatabaseReadly);
+        Assert.True(Master.lobbyNetwork.isConnectedToMaster);
+        Assert.Equal("Menu", Master.loadSceneManager.nameCurrentScene);
+        Assert.NotNull(MenuController.Instance);
+        Assert.Equal(GAMEMODE.NORMAL, Master.databaseManager.gameMode);
+        Assert.Equal("banner-ios-test", Master.databaseManager.adsInfor.idBannerI);
+        Assert.True(Play.Logged("Ads: interstitial interstitial-android-test loaded"));
+        Assert.False(Play.Find("cover noel").activeSelf);
+        Assert.Equal(new Vector3(-1000, 0, 0), Play.Find("left cloud").transform.position);
+    }
+
+    [Fact]
+    public void TheNoelModeCoversTheLoadWithTheNoelCover()
+    {
+        Play.Fresh(Play.SeedWith(("General.GameMode", "\"noel\"")));
+        Layouts.Start();
+        Assert.True(Play.Settle(() => Master.lobbyNetwork != null && Master.lobbyNetwork.isConnectedToMaster && Play.Find("cover noel").activeSelf));
+        Assert.Equal(GAMEMODE.NOEL, Master.databaseManager.gameMode);
+        Assert.True(Play.Settle(() => EngineLoop.ActiveScene == "Menu" && !Play.Find("cover noel").activeSelf));
+        Assert.Equal(new Vector3(-1000, 0, 0), Play.Find("left cloud").transform.position);
+    }
+
+    [Fact]
+    public void TheConnectionCheckHidesOnlyOnceARequestSucceeds()
+    {
+        Play.Boot(proxy: Play.Proxy());
+        Assert.True(Play.Settle(() => !Play.Find("check connection").activeSelf));
+
+        Play.Boot();
+        Thread.Sleep(500);
+        EngineLoop.Run(1);
+        Assert.True(Play.Find("check connection").activeSelf);
+    }
+}
