@@ -11,6 +11,7 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
+    [Serializable]
     public struct Vector2
     {
         public float x, y;
@@ -25,6 +26,7 @@ namespace UnityEngine
         public override string ToString() { return $"({x:F2}, {y:F2})"; }
     }
 
+    [Serializable]
     public struct Vector3
     {
         public float x, y, z;
@@ -45,6 +47,7 @@ namespace UnityEngine
         public override string ToString() { return $"({x:F2}, {y:F2}, {z:F2})"; }
     }
 
+    [Serializable]
     public struct Color
     {
         public float r, g, b, a;
@@ -56,6 +59,7 @@ namespace UnityEngine
         public override string ToString() { return $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})"; }
     }
 
+    [Serializable]
     public struct Rect
     {
         public float x, y, width, height;
