@@ -39,10 +39,10 @@ public static class Program
                 EngineLoop.Click(target);
                 break;
             case "type":
-                var words = rest.Split(new[] { ' ' }, 2);
-                var field = EngineLoop.Find(words[0])?.GetComponent<InputField>();
-                if (field == null) return "no input field named " + words[0];
-                field.text = words.Length > 1 ? words[1] : "";
+                // Names hold spaces: the longest leading words that name an input field.
+                var cut = Enumerable.Range(1, rest.Length).Reverse().FirstOrDefault(i => (i == rest.Length || rest[i] == ' ') && EngineLoop.Find(rest.Substring(0, i))?.GetComponent<InputField>() != null);
+                if (cut == 0) return "no input field in " + rest;
+                EngineLoop.Find(rest.Substring(0, cut)).GetComponent<InputField>().text = cut < rest.Length ? rest.Substring(cut + 1) : "";
                 break;
             case "key":
                 if (!Enum.TryParse(rest, true, out KeyCode key)) return "no key " + rest;

@@ -43,6 +43,7 @@ namespace PUNChat
             {
                 ChatRegion = "ASIA"
             };
+            chatClient.Connect(PhotonNetwork.PhotonServerSettings.ChatAppID, Master.lobbyNetwork.version, new AuthenticationValues(PhotonNetwork.playerName));
         }
 
         // Update is called once per frame

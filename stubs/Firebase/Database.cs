@@ -284,6 +284,8 @@ namespace Firebase.Database
                 case null: return null;
                 case JObject o: return o.Properties().ToDictionary(p => p.Name, p => Plain(p.Value));
                 case JArray a: return a.Select(Plain).ToList();
+                case JValue v when v.Type == JTokenType.Integer: return Convert.ToInt64(v.Value);
+                case JValue v when v.Type == JTokenType.Float: return Convert.ToDouble(v.Value);
                 case JValue v: return v.Value;
                 default: return null;
             }

@@ -49,7 +49,7 @@ namespace ExitGames.Client.Photon.Chat
 
         public bool Connect(string appId, string appVersion, AuthenticationValues authValues)
         {
-            UserId = authValues?.UserId ?? Guid.NewGuid().ToString();
+            UserId = string.IsNullOrEmpty(authValues?.UserId) ? Guid.NewGuid().ToString() : authValues.UserId;
             State = ChatState.ConnectingToFrontEnd;
             Deliver(() =>
             {

@@ -62,6 +62,11 @@ public class PhotonPlayer
     public override string ToString() { return "#" + ID + " '" + NickName + "'"; }
 }
 
+public class ServerSettings
+{
+    public string ChatAppID = "";
+}
+
 public class NetworkingPeer
 {
     /// <summary>The setter is the stand-in's own: the round trip time that the server reports.</summary>
@@ -116,6 +121,7 @@ public static class PhotonNetwork
     public static bool automaticallySyncScene;
     public static CloudRegionCode CloudRegion { get; private set; } = CloudRegionCode.none;
     public static NetworkingPeer networkingPeer { get; } = new NetworkingPeer();
+    public static ServerSettings PhotonServerSettings { get; } = new ServerSettings();
 
     /// <summary>Stand-in's own: the region that the server's best-region answer gives.</summary>
     public static CloudRegionCode BestRegion = CloudRegionCode.asia;
