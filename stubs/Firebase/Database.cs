@@ -204,8 +204,23 @@ namespace Firebase.Database
             return Task.Run(() => { lock (database.gate) return new DataSnapshot(Key, database.Get(path)?.DeepClone()); });
         }
 
-        public Task SetValueAsync(object value) { return Task.Run(() => database.Write(() => Set(path, value == null ? null : JToken.FromObject(value)))); }
-        public Task SetRawJsonValueAsync(string jsonValue) { return Task.Run(() => database.Write(() => Set(path, JToken.Parse(jsonValue)))); }
+        public Task SetValueAsync(object value) { return Task.Run(() => database.Write(() => Set(path, Tree(value)))); }
+        public Task SetRawJsonValueAsync(string jsonValue) { return Task.Run(() => database.Write(() => Set(path, Tree(JToken.Parse(jsonValue))))); }
+
+        /// <summary>As the database stores it: arrays become children keyed by index, nulls go.</summary>
+        static JToken Tree(object value)
+        {
+            var token = value == null ? null : value as JToken ?? JToken.FromObject(value);
+            if (token is JArray array)
+            {
+                var o = new JObject();
+                for (int i = 0; i < array.Count; i++) if (array[i].Type != JTokenType.Null) o[i.ToString()] = Tree(array[i]);
+                return o;
+            }
+            if (token is JObject obj)
+                foreach (var p in obj.Properties().ToList()) p.Value = Tree(p.Value) ?? JValue.CreateNull();
+            return token;
+        }
         public Task RemoveValueAsync() { return Task.Run(() => database.Write(() => Set(path, null))); }
 
         /// <summary>Each key is a path under this reference; all of them are written in one change.</summary>
@@ -214,7 +229,7 @@ namespace Firebase.Database
             return Task.Run(() => database.Write(() =>
             {
                 foreach (var pair in update)
-                    Set(Child(pair.Key).path, pair.Value == null ? null : JToken.FromObject(pair.Value));
+                    Set(Child(pair.Key).path, Tree(pair.Value));
             }));
         }
 
@@ -239,7 +254,8 @@ namespace Firebase.Database
         static void Prune(JObject node)
         {
             foreach (var child in node.Properties().ToList())
-                if (child.Value is JObject o) { Prune(o); if (!o.HasValues) child.Remove(); }
+                if (child.Value.Type == JTokenType.Null) child.Remove();
+                else if (child.Value is JObject o) { Prune(o); if (!o.HasValues) child.Remove(); }
         }
 
         public override string ToString() { return "/" + string.Join("/", path); }
