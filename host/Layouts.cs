@@ -132,6 +132,8 @@ public static class Layouts
         Set(control, "strengthText", new[] { Label("strength 1", strength.transform), Label("strength 2", strength.transform) });
         Set(control, "aniImpactImage", Picture("impact", sheep.transform, active: false));
         Set(control, "posAni", new[] { Node("impact up", sheep.transform, 0, 40).transform, Node("impact down", sheep.transform, 0, -40).transform });
+
+        foreach (Transform prefab in prefabs.transform) EngineLoop.RegisterResource("Prefabs/" + prefab.name, prefab.gameObject);
     }
 
     // Boot: Master with the managers as its children, so they are kept
