@@ -230,18 +230,10 @@ public static class Layouts
             detail.dame = dame[i];
         }
         asset.readySprite = Frames("ready", 4);
-        asset.arrowSprite = Frames("arrow", 2);
         asset.visiblySprite = Frames("visibly", 5);
         asset.treeSprite = Frames("tree", 4);
         asset.impactSprite = Frames("impact", 4);
         asset.ledSprite = Frames("led", 2);
-        asset.soundSprite.sound = new[] { Blank("sound on"), Blank("sound off") };
-        asset.soundSprite.music = new[] { Blank("music on"), Blank("music off") };
-        asset.sendIdSprite = new[] { Blank("send id"), Blank("sent id") };
-        asset.bgMenu = Pair("bg menu");
-        asset.bgDialog = Pair("bg dialog");
-        asset.bgSaveList = Pair("bg save list");
-        asset.bgInfo = Pair("bg info");
         asset.bgOpponent = Pair("bg opponent");
         asset.bgPlayer = Pair("bg player");
         asset.bgGameplay = Pair("bg gameplay");

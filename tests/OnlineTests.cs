@@ -194,6 +194,9 @@ public class OnlineTests
         PhotonNetwork.RemotePlayerLeaves(other);
         Assert.True(EngineLoop.RunUntil(() => Play.Find("Result Panel").activeSelf, 1));
         Assert.True(Play.Find("Win").activeSelf);
+        PhotonNetwork.SentToOthers.Clear();
+        EngineLoop.Run(10);
+        Assert.Empty(PhotonNetwork.SentToOthers);
         var record = Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("UsersData/me");
         bool Counted() { var r = record.GetValueAsync().Result; return Equals(r.Child("gameWinIn20").Value, 1L) && Equals(r.Child("totalGame").Value, 1L); }
         Assert.True(Play.Settle(Counted));

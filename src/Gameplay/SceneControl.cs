@@ -465,6 +465,9 @@ namespace Gameplay
             }
             else
             {
+                // The spawn cycle runs on this object in networked play too.
+                if (spawnCorou != null)
+                    StopCoroutine(spawnCorou);
                 sceneControlNetwork.StopSpawnSheep();
             }
 
