@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,8 +15,20 @@ public static class Program
 {
     public static void Main(string[] args)
     {
+        // The settings that the README names, where the start command left them out: the seed that
+        // ships with the game, and a loopback proxy, so that no request leaves this machine.
+        if (Environment.GetEnvironmentVariable("FIREBASE_DATABASE_URL") == null)
+            Environment.SetEnvironmentVariable("FIREBASE_DATABASE_URL", new Uri(Path.Combine(AppContext.BaseDirectory, "data", "database.json")).AbsoluteUri);
+        if (Environment.GetEnvironmentVariable("http_proxy") == null)
+            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:9");
         Layouts.Start();
-        EngineLoop.RunUntil(() => EngineLoop.ActiveScene == "Menu" && EngineLoop.Find("Menu") != null, 120);
+        // The database answers on other threads, so the boot waits in real time as well.
+        var clock = Stopwatch.StartNew();
+        while (EngineLoop.ActiveScene != "Menu" && clock.Elapsed.TotalSeconds < 30)
+        {
+            EngineLoop.Step();
+            Thread.Sleep(1);
+        }
         EngineLoop.Run(1);
         Console.WriteLine(Show("Menu"));
         string line;
