@@ -20,6 +20,23 @@ public class StartTests
     }
 
     [Fact]
+    public void TheTypedCommandsReachTheScenesObjects()
+    {
+        Play.Boot();
+        Assert.Equal("", Program.Command("type Room name input Arena 2"));
+        Program.Command("click Create room btn");
+        Program.Command("wait 0.5");
+        Assert.Contains("Room name: \"Arena 2\"", Program.Command("show Room canvas"));
+        Program.Command("key P");
+        Assert.True(Play.Logged("40"));
+        Assert.Equal("play mode AI", Program.Command("mode ai"));
+        Program.Command("load Gameplay");
+        Program.Command("wait 2");
+        Assert.Equal("Gameplay", EngineLoop.ActiveScene);
+        Assert.StartsWith("no active object", Program.Command("click Lane btn 9"));
+    }
+
+    [Fact]
     public void TheNoelModeCoversTheLoadWithTheNoelCover()
     {
         Play.Fresh(Play.SeedWith(("General.GameMode", "\"noel\"")));
