@@ -248,6 +248,12 @@ public class AccountTests
         Master.googleAdmobView.ShowInterstitial();
         Assert.Equal(new[] { "Ads: interstitial interstitial-android-test shown", "Ads: interstitial interstitial-android-test destroyed", "Ads: interstitial interstitial-android-test", "Ads: interstitial interstitial-android-test loaded" }, EngineLoop.Log);
 
+        Master.googleAdmobView.DisableInterstitial();
+        EngineLoop.Log.Clear();
+        Master.googleAdmobView.ShowInterstitial();
+        Assert.DoesNotContain("Ads: interstitial interstitial-android-test shown", EngineLoop.Log);
+        Assert.Contains("Ads: interstitial interstitial-android-test loaded", EngineLoop.Log);
+
         Master.general.playMode = PLAYMODE.AI;
         Master.loadSceneManager.LoadScene("Gameplay");
         Assert.True(EngineLoop.RunUntil(() => Gameplay.SceneControl.menuGameplayManager != null && Play.Logged("Ads: banner banner-android-test destroyed"), 3));

@@ -133,6 +133,20 @@ public class MatchTests
     }
 
     [Fact]
+    public void TheEmojiButtonShowsThePlayersEmojiAndTheComputerAnswersHits()
+    {
+        var control = Match();
+        var boxes = new[] { "Player 1", "Player 2" }.Select(b => Master.GetChildByName(Play.Find(b), "chat box")).ToArray();
+        Play.Click("Emoji btn");
+        Assert.True(boxes[0].activeSelf);
+        Assert.False(boxes[1].activeSelf);
+        EngineLoop.Run(1.6f);
+        Assert.False(boxes[0].activeSelf);
+        for (int i = 0; i < 30 && !boxes[1].activeSelf; i++) control.CurrentHp1 -= 1;
+        Assert.True(boxes[1].activeSelf);
+    }
+
+    [Fact]
     public void AnEnemySheepAtTheBaseCostsItsDamageAndIsRemovedAtTheEdge()
     {
         var control = Match();
@@ -232,6 +246,12 @@ public class MatchTests
             Play.Click("Accept Btn");
             Assert.True(EngineLoop.RunUntil(() => SceneControl.Instance != control && SceneControl.Instance != null, 3));
         }
+
+        control = Match();
+        control.CurrentHp1 = 0;
+        control.OnChangeHealth();
+        Play.Click("Home Btn");
+        Assert.True(EngineLoop.RunUntil(() => EngineLoop.ActiveScene == "Menu", 3));
 
         control = Match();
         Play.Click("Exit btn");

@@ -160,7 +160,11 @@ public class OnlineTests
         Assert.False(PhotonNetwork.room.IsVisible);
         EngineLoop.Run(0.5f);
         Assert.Empty(SceneControl.Instance.listRandomSheep1);
+        PhotonNetwork.networkingPeer.RoundTripTime = 150;
         Master.playerNetwork._photonView.ReceiveFromOther("RPC_LoadGameScene");
+        EngineLoop.Run(0.5f);
+        Assert.Empty(SceneControl.Instance.listRandomSheep1);
+        PhotonNetwork.networkingPeer.RoundTripTime = 40;
         Assert.True(EngineLoop.RunUntil(() => SceneControl.Instance.listRandomSheep1.Count == 3, 2));
         Assert.Equal("Bob", Master.GetChildByName(Play.Find("Player 2"), "name").GetComponent<Text>().text);
         return (SceneControl.Instance, Play.Find("Network control").GetComponent<PhotonView>(), other);

@@ -81,12 +81,12 @@ namespace UnityEngine
                 keysDown.UnionWith(keysPressed);
                 keysPressed.Clear();
             }
-            foreach (var mb in Behaviours().Where(m => m.awoken && !m.started && m.enabled))
-            {
-                if (mb.started || mb.destroyed || !mb.isActiveAndEnabled) continue;
-                mb.started = true;
-                Send(mb, "Start");
-            }
+            foreach (var mb in Behaviours())
+                if (mb.awoken && !mb.started && mb.isActiveAndEnabled && !mb.destroyed)
+                {
+                    mb.started = true;
+                    Send(mb, "Start");
+                }
             foreach (var mb in Behaviours())
                 if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Send(mb, "Update");
             RunCoroutines(false);
