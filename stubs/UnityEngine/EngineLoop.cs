@@ -304,7 +304,7 @@ namespace UnityEngine
                         if (trigger) { Tell(a, "OnTriggerEnter2D", b); Tell(b, "OnTriggerEnter2D", a); }
                         else { Tell(a, "OnCollisionEnter2D", new Collision2D(b)); Tell(b, "OnCollisionEnter2D", new Collision2D(a)); }
                     }
-                    else if (trigger) { Tell(a, "OnTriggerStay2D", b); Tell(b, "OnTriggerStay2D", a); }
+                    if (trigger) { Tell(a, "OnTriggerStay2D", b); Tell(b, "OnTriggerStay2D", a); }
                 }
             touching.Clear();
             touching.UnionWith(now);
