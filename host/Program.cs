@@ -72,12 +72,14 @@ public static class Program
             case "mode":
                 if (!Enum.TryParse(rest, true, out PLAYMODE mode)) return "modes: " + string.Join(", ", Enum.GetNames(typeof(PLAYMODE)));
                 Master.general.playMode = mode;
+                // The menu's computer button also picks the opponent, once per choice.
+                if (mode == PLAYMODE.AI) Master.databaseManager.RandomUser();
                 return "play mode " + mode;
             case "load":
                 Master.loadSceneManager.LoadScene(rest);
                 break;
             default:
-                return "commands: click NAME, type NAME TEXT, key KEY, wait SECONDS, show NAME, mode PLAYMODE, load SCENE, quit";
+                return "commands: click NAME, type NAME TEXT, key KEY, wait SECONDS, show NAME, mode PLAYMODE (AI also picks the opponent), load SCENE, quit";
         }
         EngineLoop.Step();
         return "";

@@ -6,11 +6,11 @@ using Xunit;
 
 public class MatchTests
 {
-    /// <summary>Boots, then starts a match against the computer as the menu's play button would.</summary>
+    /// <summary>Boots, then starts a match against the computer as the menu's buttons would.</summary>
     static SceneControl Match(int seed = 3)
     {
         Play.Boot();
-        Master.general.playMode = PLAYMODE.AI;
+        Program.Command("mode AI");
         UnityEngine.Random.InitState(seed);
         Master.loadSceneManager.LoadScene("Gameplay");
         Assert.True(EngineLoop.RunUntil(() => SceneControl.Instance != null && SceneControl.Instance.listRandomSheep1.Count == 3, 10));
@@ -57,6 +57,12 @@ public class MatchTests
         Assert.Equal(control.CurrentHp2 / 100f, hearts[1].fillAmount, 3);
         Assert.Equal(control.CurrentHp2.ToString(), Master.GetChildByName(Play.Find("Player 2"), "hp text").GetComponent<TMPro.TextMeshProUGUI>().text);
         Assert.All(SceneControl.Instance.ListSheepOfBothOnLane(0), s => Assert.Equal(0, s.GetComponent<SheepControl>().speed));
+        Assert.Contains(Master.GetChildByName(Play.Find("Player 2"), "name").GetComponent<UnityEngine.UI.Text>().text, new[] { "Mai", "Tuan", "Linh", "Khoa", "Hana" });
+
+        Assert.True(SceneControl.sceneView.posSpawnPlayer1.Sum(p => p.childCount) + SceneControl.sceneView.posSpawnPlayer2.Sum(p => p.childCount) > 0);
+        Play.Click("Home Btn");
+        Assert.True(EngineLoop.RunUntil(() => EngineLoop.ActiveScene == "Menu", 3));
+        Assert.False(Play.LoggedStart("Error"));
     }
 
     [Fact]

@@ -48,7 +48,7 @@ namespace UnityEngine
         /// <summary>Destroys every object, coroutine and pending load, for a fresh start.</summary>
         public static void Reset()
         {
-            foreach (var go in Roots().ToList()) DestroyNow(go);
+            DestroyNow(Roots().ToArray());
             lock (objects) objects.Clear();
             coroutines.Clear();
             destroyQueue.Clear();
@@ -201,23 +201,30 @@ namespace UnityEngine
             foreach (var obj in queue) DestroyNow(obj);
         }
 
-        static void DestroyNow(Object obj)
+        /// <summary>As the engine does: every script of the trees hears OnDisable, then OnDestroy, while the hierarchy still stands; then the objects go.</summary>
+        static void DestroyNow(params Object[] objs)
+        {
+            var scripts = objs.Where(o => !o.destroyed).SelectMany(o => o is GameObject go ? go.GetComponentsInChildren<MonoBehaviour>(true) : o is MonoBehaviour mb ? new[] { mb } : new MonoBehaviour[0]).Distinct().ToList();
+            foreach (var mb in scripts)
+            {
+                StopCoroutines(mb);
+                if (mb.enableSent) { mb.enableSent = false; Send(mb, "OnDisable"); }
+            }
+            foreach (var mb in scripts) if (mb.awoken) Send(mb, "OnDestroy");
+            foreach (var obj in objs) Remove(obj);
+        }
+
+        static void Remove(Object obj)
         {
             if (obj.destroyed) return;
             if (obj is GameObject go)
             {
-                foreach (var child in go.transform.children.ToList()) DestroyNow(child.gameObject);
-                foreach (var c in go.components.ToList()) DestroyNow(c);
+                foreach (var child in go.transform.children.ToList()) Remove(child.gameObject);
+                foreach (var c in go.components.ToList()) Remove(c);
                 go.transform.parentTransform?.children.Remove(go.transform);
                 go.destroyed = true;
                 lock (objects) objects.Remove(go);
                 return;
-            }
-            if (obj is MonoBehaviour mb)
-            {
-                StopCoroutines(mb);
-                if (mb.enableSent) { mb.enableSent = false; Send(mb, "OnDisable"); }
-                if (mb.awoken) Send(mb, "OnDestroy");
             }
             if (obj is Component component && !(obj is Transform)) component.gameObject.components.Remove(component);
             obj.destroyed = true;
@@ -345,7 +352,7 @@ namespace UnityEngine
 
         static void LoadNow(string name)
         {
-            foreach (var root in Roots().Where(r => !r.kept)) DestroyNow(root);
+            DestroyNow(Roots().Where(r => !r.kept).ToArray());
             List<GameObject> before;
             lock (objects) before = objects.ToList();
             using (Building()) scenes[name]();
