@@ -179,6 +179,21 @@ public class AccountTests
         Assert.Equal(31L, Stored("UsersData/p/totalGame"));
         Assert.Null(Stored("UsersData/p/numbCurrentServer"));
         Assert.False(listed);
+
+        SignIn("p");
+        // In a row, with the totalGame listener pulling the stored record back after each result.
+        Root.Child("UsersData/p").SetRawJsonValueAsync("{\"totalGame\": 26, \"gameWinIn20\": 20}").Wait();
+        bool ready = false;
+        db.SetupDataUser("p", () => ready = true);
+        Assert.True(Play.Settle(() => ready && db.userData.totalGame == 26 && db.userData.gameWinIn20 == 20));
+        foreach (var (isWin, total, wins) in new[] { (false, 27, 19), (false, 28, 18), (true, 29, 19) })
+        {
+            db.ChangeGameNumber(false, isWin);
+            Assert.True(Play.Settle(() => db.userData.totalGame == total));
+            System.Threading.Thread.Sleep(50);
+            Assert.Equal((total, wins), (db.userData.totalGame, db.userData.gameWinIn20));
+            Assert.Equal(((long)total, (long)wins), ((long)Stored("UsersData/p/totalGame"), (long)Stored("UsersData/p/gameWinIn20")));
+        }
     }
 
     [Fact]

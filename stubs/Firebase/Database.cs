@@ -74,6 +74,7 @@ namespace Firebase.Database
         internal readonly object gate = new object();
         internal JObject root = new JObject();
         readonly List<(string path, string kind, Delegate handler)> listeners = new List<(string, string, Delegate)>();
+        Task events = Task.CompletedTask;
 
         public static FirebaseDatabase DefaultInstance
         {
@@ -115,24 +116,27 @@ namespace Firebase.Database
             Fire(key, kind, handler, null, now, true);
         }
 
-        /// <summary>Applies a change under the lock, then tells each listener what it changed.</summary>
-        internal void Write(Action change)
+        /// <summary>Applies a change at the call, in call order, as the SDK's local copy does; each listener then
+        /// hears what that change did, one write after another, off the caller's thread. The returned task ends
+        /// when they have.</summary>
+        internal Task Write(Action change)
         {
-            JObject before;
-            List<(string path, string kind, Delegate handler)> current;
             lock (gate)
             {
-                before = (JObject)root.DeepClone();
-                change();
-                current = listeners.ToList();
-            }
-            foreach (var l in current)
-            {
-                var path = l.path.Length == 0 ? new string[0] : l.path.Split('/');
-                JToken old = before, now;
-                foreach (var key in path) old = (old as JObject)?[key];
-                lock (gate) now = Get(path)?.DeepClone();
-                Fire(l.path, l.kind, l.handler, old, now, false);
+                var before = (JObject)root.DeepClone();
+                try { change(); } catch (Exception e) { return Task.FromException(e); }
+                var after = (JObject)root.DeepClone();
+                var current = listeners.ToList();
+                return events = events.ContinueWith(_ =>
+                {
+                    foreach (var l in current)
+                    {
+                        var path = l.path.Length == 0 ? new string[0] : l.path.Split('/');
+                        JToken old = before, now = after;
+                        foreach (var key in path) { old = (old as JObject)?[key]; now = (now as JObject)?[key]; }
+                        Fire(l.path, l.kind, l.handler, old, now, false);
+                    }
+                }, TaskScheduler.Default);
             }
         }
 
@@ -204,8 +208,8 @@ namespace Firebase.Database
             return Task.Run(() => { lock (database.gate) return new DataSnapshot(Key, database.Get(path)?.DeepClone()); });
         }
 
-        public Task SetValueAsync(object value) { return Task.Run(() => database.Write(() => Set(path, Tree(value)))); }
-        public Task SetRawJsonValueAsync(string jsonValue) { return Task.Run(() => database.Write(() => Set(path, Tree(JToken.Parse(jsonValue))))); }
+        public Task SetValueAsync(object value) { return database.Write(() => Set(path, Tree(value))); }
+        public Task SetRawJsonValueAsync(string jsonValue) { return database.Write(() => Set(path, Tree(JToken.Parse(jsonValue)))); }
 
         /// <summary>As the database stores it: arrays become children keyed by index, nulls go.</summary>
         static JToken Tree(object value)
@@ -221,16 +225,16 @@ namespace Firebase.Database
                 foreach (var p in obj.Properties().ToList()) p.Value = Tree(p.Value) ?? JValue.CreateNull();
             return token;
         }
-        public Task RemoveValueAsync() { return Task.Run(() => database.Write(() => Set(path, null))); }
+        public Task RemoveValueAsync() { return database.Write(() => Set(path, null)); }
 
         /// <summary>Each key is a path under this reference; all of them are written in one change.</summary>
         public Task UpdateChildrenAsync(IDictionary<string, object> update)
         {
-            return Task.Run(() => database.Write(() =>
+            return database.Write(() =>
             {
                 foreach (var pair in update)
                     Set(Child(pair.Key).path, Tree(pair.Value));
-            }));
+            });
         }
 
         void Set(string[] target, JToken value)
