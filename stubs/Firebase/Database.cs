@@ -96,9 +96,11 @@ namespace Firebase.Database
         public DatabaseReference RootReference { get { return new DatabaseReference(this, new string[0]); } }
         public DatabaseReference GetReference(string path) { return RootReference.Child(path); }
 
-        internal JToken Get(string[] path)
+        internal JToken Get(string[] path) { return At(root, path); }
+
+        /// <summary>The node at the path under the given one, or null.</summary>
+        internal static JToken At(JToken node, IEnumerable<string> path)
         {
-            JToken node = root;
             foreach (var key in path) node = (node as JObject)?[key];
             return node;
         }
@@ -132,9 +134,7 @@ namespace Firebase.Database
                     foreach (var l in current)
                     {
                         var path = l.path.Length == 0 ? new string[0] : l.path.Split('/');
-                        JToken old = before, now = after;
-                        foreach (var key in path) { old = (old as JObject)?[key]; now = (now as JObject)?[key]; }
-                        Fire(l.path, l.kind, l.handler, old, now, false);
+                        Fire(l.path, l.kind, l.handler, At(before, path), At(after, path), false);
                     }
                 }, TaskScheduler.Default);
             }
@@ -277,9 +277,7 @@ namespace Firebase.Database
         public long ChildrenCount { get { return Children.Count(); } }
         public DataSnapshot Child(string path)
         {
-            JToken found = node;
-            foreach (var key in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)) found = (found as JObject)?[key];
-            return new DataSnapshot(path.Split('/').Last(), found);
+            return new DataSnapshot(path.Split('/').Last(), FirebaseDatabase.At(node, path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)));
         }
 
         public IEnumerable<DataSnapshot> Children
