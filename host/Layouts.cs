@@ -283,7 +283,7 @@ public static class Layouts
         Set(lobby, "_roomLayoutGroup", Node("Room list", lobbyCanvas.transform).transform);
         Set(lobby, "_roomListing", roomRow);
         Set(lobby, "maxPlayersInRoom", 2);
-        Set(lobby, "isRoomPrivate", true);
+        Set(lobby, "isRoomPrivate", false);
 
         var roomCanvas = Node("Room canvas", menu.transform);
         roomCanvas.transform.localScale = Vector3.zero;

@@ -64,7 +64,8 @@ public class FBManager : MonoBehaviour
     }
     /// <summary>
     /// The three callbacks fire independently as each Graph request completes, so their order is
-    /// not fixed. None of them fires if the login result carries an error.
+    /// not fixed. None of them fires if the login result carries an error or no session (the
+    /// dialog was cancelled).
     /// </summary>
     public void FacebookLogin(System.Action onDoneGetName, System.Action onDoneGetAvatar, System.Action onDoneGetFriend)
     {
@@ -90,6 +91,7 @@ public class FBManager : MonoBehaviour
                 else
                 {
                     print("fb isn't logged in");
+                    return;
                 }
             }
 
@@ -147,6 +149,7 @@ public class FBManager : MonoBehaviour
                 // "data" holds the list of friend objects, each read for its "name" and "id"
                 // fields.
                 var friends = dict["data"] as List<object>;
+                listFriend.Clear();
                 for (int i = 0; i < friends.Count; i++)
                 {
                     FriendData friend = new FriendData();
@@ -177,8 +180,7 @@ public class FBManager : MonoBehaviour
                         friend.numbCurrentServer = int.Parse(args.Snapshot.Value.ToString());
                     };
 
-                    // Entries are appended without clearing, so each call adds one entry per
-                    // friend.
+                    // The list was cleared above, so each call leaves one entry per friend.
                     listFriend.Add(friend);
                 }
                 onDone?.Invoke();

@@ -59,7 +59,7 @@ public class LoadSceneManager : MonoBehaviour
     /// <summary>
     /// Unity async loads stop progress at 0.9 until activation. Dividing by 0.9 maps that point to
     /// 1, for example 0.45 becomes 0.5. The check flag makes onDone fire only once, even though the
-    /// loop keeps yielding until isDone.
+    /// loop keeps yielding until isDone, and a load already done when first seen still fires it.
     /// </summary>
     public IEnumerator LoadSceneIE(string nameScene, bool isPhoton, System.Action onDone = null)
     {
@@ -67,7 +67,7 @@ public class LoadSceneManager : MonoBehaviour
         // change.
         var operation = isPhoton ? PhotonNetwork.LoadLevelAsync(nameScene) : SceneManager.LoadSceneAsync(nameScene);
         bool check = true;
-        while (!operation.isDone)
+        while (!operation.isDone || check)
         {
             if (Mathf.Clamp01(operation.progress / 0.9f) == 1 && check)
             {

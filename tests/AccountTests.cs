@@ -43,6 +43,9 @@ public class AccountTests
 
         Graph();
         int done = 0;
+        FB.CancelNextLogin();
+        fb.FacebookLogin(() => done++, () => done++, () => done++);
+        Assert.Equal((LOGINMODE.GUEST, 0), (Master.general.loginMode, done));
         fb.FacebookLogin(() => done++, () => done++, () => done++);
         Assert.Equal(3, done);
         Assert.Equal(LOGINMODE.FACEBOOK, Master.general.loginMode);
@@ -221,10 +224,16 @@ public class AccountTests
         Assert.True(Play.Settle(() => !done));
         Assert.Equal(new[] { "f2" }, db.userData.listIdFriend);
 
-        db.userData.listIdFriend = new List<string> { "f3", "f4" };
+        // A pushed list is stored by id, as added friends are, so a removal takes it away.
+        db.userData.listIdFriend = new List<string> { "f2", "f3" };
         db.SynceFriendList(false, () => done = true);
         Assert.True(Play.Settle(() => done));
-        Assert.Equal(new[] { "f3", "f4" }, new[] { Stored("UsersData/me/listIdFriend/0"), Stored("UsersData/me/listIdFriend/1") });
+        Assert.Equal("f3", Stored("UsersData/me/listIdFriend/f3"));
+        db.RemoveFriendInDataBase("f3");
+        Assert.True(Play.Settle(() => { lock (removed) return removed.Count == 2; }));
+        db.SynceFriendList(true, () => done = false);
+        Assert.True(Play.Settle(() => !done));
+        Assert.Equal(new[] { "f2" }, db.userData.listIdFriend);
     }
 
     [Fact]
@@ -249,6 +258,12 @@ public class AccountTests
         Assert.Equal("u7", Stored("user-scores/u7/" + key + "/uid"));
         EngineLoop.PressKey(KeyCode.G);
         Assert.True(Play.Settle(() => Play.Logged("age: 12\nlevel: 3")));
+
+        // With no name, Space writes nothing rather than over every user.
+        handler._name = "";
+        EngineLoop.PressKey(KeyCode.Space);
+        EngineLoop.Step();
+        Assert.Equal("12", Stored("users/ann/age"));
     }
 
     [Fact]

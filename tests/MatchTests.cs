@@ -223,9 +223,19 @@ public class MatchTests
         Object.Destroy(blockers[0].gameObject);
         EngineLoop.Step();
         lanes[1] = 3;
-        Spawn(2, true, 3, 0);
+        var human = Spawn(2, true, 3, 0);
         control.listRandomSheep1[1] = 2;
         control.CurrentHp1 = 50;
+        ai.SendNextSheepChoice(LEVELAI.LV5);
+        Assert.Equal(0, lanes[1]);
+
+        // LV5, when not leading, passes over the lane where the player would do the most damage
+        // while its own sheep still stands near the spawn there, and keeps its open lane.
+        Object.Destroy(human.gameObject);
+        EngineLoop.Step();
+        control.CurrentHp1 = control.CurrentHp2;
+        control.listRandomSheep1[0] = control.listRandomSheep1[1] = control.listRandomSheep2[0] = 0;
+        Spawn(1, false, 0, -400);
         ai.SendNextSheepChoice(LEVELAI.LV5);
         Assert.Equal(0, lanes[1]);
     }

@@ -70,6 +70,7 @@ public class OnlineTests
     {
         Play.Boot();
         CreateRoom("Den");
+        Assert.True(PhotonNetwork.room.IsVisible);
         Assert.Equal("Den", Play.Find("Room name").GetComponent<Text>().text);
         Assert.Equal(Vector3.one, InRoomCanvas.Instance.transform.localScale);
         var other = PhotonNetwork.RemotePlayerJoins("Bob");

@@ -17,6 +17,23 @@ public class StartTests
         Assert.True(Play.Logged("Ads: interstitial interstitial-android-test loaded"));
         Assert.False(Play.Find("cover noel").activeSelf);
         Assert.Equal(new Vector3(-1000, 0, 0), Play.Find("left cloud").transform.position);
+
+        // A load already done when its coroutine looks again still calls back once.
+        int loaded = 0;
+        var load = Master.loadSceneManager.LoadSceneIE("Menu", false, () => loaded++);
+        Assert.True(load.MoveNext());
+        EngineLoop.Run(0.2f);
+        while (load.MoveNext()) { }
+        Assert.Equal(1, loaded);
+    }
+
+    [Fact]
+    public void AnUnreachableDatabaseStillBootsToTheMenuWithTheDefaults()
+    {
+        Play.Boot("https://db.example/");
+        Assert.True(Play.Logged("pull game detail fail"));
+        Assert.Equal(GAMEMODE.NORMAL, Master.databaseManager.gameMode);
+        Assert.Equal("", Master.databaseManager.adsInfor.idBannerA);
     }
 
     [Fact]

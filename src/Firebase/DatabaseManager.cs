@@ -87,6 +87,13 @@ public class DatabaseManager : MonoBehaviour
                 PullGeneral(dictionany =>
                 {
                     isDatabaseReadly = true;
+                    // A failed read hands on no values: gameMode and the ad ids keep what they
+                    // hold.
+                    if (dictionany.Count == 0)
+                    {
+                        onDone?.Invoke();
+                        return;
+                    }
 
                     // Any GameMode other than "normal" or "noel" leaves gameMode unchanged.
                     if (dictionany["GameMode"] == "normal")
@@ -113,13 +120,12 @@ public class DatabaseManager : MonoBehaviour
     }
     public void SetupDataUser(string idUser = "", System.Action onDone = null)
     {
+        // Detaches handlers from any earlier call first, so repeated setup does not stack
+        // duplicate listeners. friendReference still points at the earlier user here.
+        RemoveEventFirebase();
         // Uses Master.fbManager.idUser, not the idUser parameter, for the listener paths. The
         // parameter is only passed on to AddOrGetDataUser.
         friendReference = reference.Child("UsersData").Child(Master.fbManager.idUser).Child("listIdFriend");
-        // Detaches handlers from any earlier call first, so repeated setup does not stack
-        // duplicate listeners. This relies on friendReference already pointing at the current
-        // user.
-        RemoveEventFirebase();
         reference.Child("UsersData").Child(Master.fbManager.idUser).Child("totalGame").ValueChanged += HandleNumberGameChanged;
         listEventNumberGameChange.Add(HandleNumberGameChanged);
         friendReference.ChildAdded += OnAddFriend;
@@ -166,10 +172,11 @@ public class DatabaseManager : MonoBehaviour
             .Child("General")
             .GetValueAsync().ContinueWith(task =>
             {
-                // On failure onDone is never called, so callers waiting on it do not continue.
+                // On failure onDone gets the empty dictionary, so callers waiting on it continue.
                 if (task.IsFaulted)
                 {
                     print("pull game detail fail");
+                    onDone?.Invoke(dictionany);
                 }
                 else if (task.IsCompleted)
                 {
@@ -373,16 +380,21 @@ public class DatabaseManager : MonoBehaviour
         {
 
             Dictionary<string, object> friendDictionary = new Dictionary<string, object>();
-            // Keys are list positions "0", "1", and so on. UpdateChildrenAsync merges them, so
-            // children beyond the current count are left in place, and entries stored by id stay
-            // unless their key happens to match.
+            // Keys are the ids, as AddFriendInDataBase stores them. UpdateChildrenAsync merges
+            // them, so stored friends missing from the list are left in place.
             for (int j = 0; j < userData.listIdFriend.Count; j++)
             {
-                friendDictionary.Add(j.ToString(), userData.listIdFriend[j]);
+                friendDictionary[userData.listIdFriend[j]] = userData.listIdFriend[j];
             }
-            // onDoneSynce is called even if the update fails.
             friendReference.UpdateChildrenAsync(friendDictionary).ContinueWith(task => {
-                onDoneSynce?.Invoke();
+                if (task.IsFaulted)
+                {
+                    print("synce user data fail");
+                }
+                else if (task.IsCompleted)
+                {
+                    onDoneSynce?.Invoke();
+                }
             });
         }
     }
@@ -478,7 +490,14 @@ public class DatabaseManager : MonoBehaviour
         // Stores each friend as key and value both equal to the id. This has no guest check,
         // unlike removal.
         friendReference.Child(id).SetValueAsync(id).ContinueWith(task => {
-            onAddDone?.Invoke();
+            if (task.IsFaulted)
+            {
+                print("add friend fail");
+            }
+            else if (task.IsCompleted)
+            {
+                onAddDone?.Invoke();
+            }
         });
 
     }

@@ -88,8 +88,9 @@ namespace Firebase
         {
             DatabaseReference reference = FirebaseDatabase.DefaultInstance.RootReference;
             string json = JsonUtility.ToJson(new User(level, age));
-            // Overwrites the whole node under "users"/_name. An empty _name makes Child target
-            // "users" itself, which would replace every user.
+            // Overwrites the whole node under "users"/_name. An empty _name would make Child target
+            // "users" itself and replace every user, so nothing is written then.
+            if (string.IsNullOrEmpty(_name)) return;
             reference.Child("users").Child(_name).SetRawJsonValueAsync(json);
         }
 

@@ -303,8 +303,11 @@ namespace Gameplay
 							// forward.
 							if (listOnlane.Count == 0)
 							{
-								if (StrengthOnLane(maxDameLane, false) > StrengthOnLane(maxDameLane, true))
+								if (StrengthOnLane(maxDameLane, false) > StrengthOnLane(maxDameLane, true) &&
+									SceneControl.Instance.CheckAbleInLane(false, maxDameLane))
 									SceneControl.Instance.laneChoosing[1] = maxDameLane;
+								else if (!SceneControl.Instance.CheckAbleInLane(false, bestLane3))
+									SceneControl.Instance.laneChoosing[1] = Master.RandomInList(ListLaneCanSpawnAble());
 								return;
 							}
 							var enStr = listOnlane[0].GetComponent<SheepControl>().strength;

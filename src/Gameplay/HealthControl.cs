@@ -104,7 +104,8 @@ namespace Gameplay
 		public void EffectHeart(int hpChange, float time = 1f)
 		{
 			var maxHpIndex = SceneControl.Instance.totalHp;
-			var currentHP = isPlayer1 ? SceneControl.Instance.CurrentHp1 : SceneControl.Instance.CurrentHp2;
+			// The callers lower hp first, so the number counts from the hp that the bar shows.
+			var currentHP = Mathf.RoundToInt(hpImage.fillAmount * maxHpIndex);
 
 			if (hpImage.fillAmount < (float)hpChange / maxHpIndex)
 			{
@@ -133,13 +134,15 @@ namespace Gameplay
 			lossHpText.text = $"{hpChange}";
 			lossHpText.gameObject.SetActive(true);
 
-			// The loss number rises from point[0] to point[1] while fading in, then hides and
-			// resets its position.
+			// The loss number rises from point[0] to point[1] while fading in, then fades out, hides
+			// and resets its position.
 			tweenHpLossText[0] = DOTweenManager.TweenMove(lossHpText.gameObject, point[0].position, point[1].position, 0.75f, () =>
 			{
-				DOTweenManager.TweenFadeText(lossHpText.gameObject, 1f, 0f, 1f, null, DG.Tweening.Ease.Linear);
-				lossHpText.gameObject.SetActive(false);
-				lossHpText.gameObject.transform.position = Vector3.zero;
+				tweenHpLossText[1] = DOTweenManager.TweenFadeText(lossHpText.gameObject, 1f, 0f, 1f, () =>
+				{
+					lossHpText.gameObject.SetActive(false);
+					lossHpText.gameObject.transform.position = Vector3.zero;
+				}, DG.Tweening.Ease.Linear);
 
 			}, DG.Tweening.Ease.InOutQuad);
 

@@ -110,7 +110,7 @@ namespace PUNPackage
         void OnClickCreateRoom()
         {
             // Convert.ToByte throws OverflowException if maxPlayersInRoom is outside 0 to 255.
-            RoomOptions options = new RoomOptions{ MaxPlayers = System.Convert.ToByte(maxPlayersInRoom),IsVisible = isRoomPrivate};
+            RoomOptions options = new RoomOptions{ MaxPlayers = System.Convert.ToByte(maxPlayersInRoom),IsVisible = !isRoomPrivate};
             // True only means the request was sent; a server refusal arrives in
             // OnPhotonCreateRoomFailed.
             if(PhotonNetwork.CreateRoom(_inputField.text, options, TypedLobby.Default))

@@ -51,6 +51,7 @@ namespace Facebook.Unity
         static Dictionary<string, GraphUser> graph;
         static string meId;
         static HideUnityDelegate onHideUnity;
+        static bool cancelLogin;
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get; private set; }
@@ -66,8 +67,11 @@ namespace Facebook.Unity
         /// <summary>Stand-in's own: the SDK hides the game (false) or shows it again (true).</summary>
         public static void ShowGame(bool isUnityShown) { onHideUnity?.Invoke(isUnityShown); }
 
+        /// <summary>Stand-in's own: the player closes the next login dialog, which answers no error and no session.</summary>
+        public static void CancelNextLogin() { cancelLogin = true; }
+
         /// <summary>Stand-in's own: back to an SDK that was never initialised.</summary>
-        public static void Reset() { IsInitialized = IsLoggedIn = false; onHideUnity = null; graph = null; meId = null; }
+        public static void Reset() { IsInitialized = IsLoggedIn = cancelLogin = false; onHideUnity = null; graph = null; meId = null; }
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null)
         {
@@ -80,6 +84,12 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
+            if (cancelLogin)
+            {
+                cancelLogin = IsLoggedIn = false;
+                callback?.Invoke(new Result());
+                return;
+            }
             bool known = graph != null && meId != null && graph.ContainsKey(meId);
             IsLoggedIn = known;
             callback?.Invoke(new Result { Error = known ? null : "Login failed: no account answered" });

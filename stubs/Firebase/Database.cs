@@ -1,6 +1,7 @@
 // Replacement for the realtime database SDK (Firebase, Firebase.Database, Firebase.Unity.Editor): a JSON
 // tree in memory, seeded at first use from the JSON file that the database URL names as a file: URL
 // (FIREBASE_DATABASE_URL; see README). Tasks complete off the main thread, as the SDK's continuations do.
+// Any other URL names a server that can't be reached here: reads fail, as the SDK's do offline.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -73,6 +74,7 @@ namespace Firebase.Database
         static FirebaseDatabase defaultInstance;
         internal readonly object gate = new object();
         internal JObject root = new JObject();
+        internal readonly bool offline;
         readonly List<(string path, string kind, Delegate handler)> listeners = new List<(string, string, Delegate)>();
         Task events = Task.CompletedTask;
 
@@ -88,6 +90,7 @@ namespace Firebase.Database
         FirebaseDatabase(Uri url)
         {
             if (url != null && url.IsFile) root = JObject.Parse(File.ReadAllText(url.LocalPath));
+            else offline = true;
         }
 
         /// <summary>Stand-in's own: forget the tree, so the next use seeds it again.</summary>
@@ -205,7 +208,11 @@ namespace Firebase.Database
 
         public Task<DataSnapshot> GetValueAsync()
         {
-            return Task.Run(() => { lock (database.gate) return new DataSnapshot(Key, database.Get(path)?.DeepClone()); });
+            return Task.Run(() =>
+            {
+                if (database.offline) throw new Exception("the database server can't be reached");
+                lock (database.gate) return new DataSnapshot(Key, database.Get(path)?.DeepClone());
+            });
         }
 
         public Task SetValueAsync(object value) { return database.Write(() => Set(path, Tree(value))); }

@@ -73,6 +73,7 @@ namespace UnityEngine
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Clamp01(float f) { return f < 0 ? 0 : f > 1 ? 1 : f; }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+        public static int RoundToInt(float f) { return (int)Math.Round(f); }
     }
 
     public static class Random
