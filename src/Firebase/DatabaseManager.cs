@@ -54,7 +54,7 @@ public class DatabaseManager : MonoBehaviour
             else
             {
                 if (userData.totalGame == 0) return 0;
-                else return (float)(Math.Round(((float)userData.gameWinIn20 / (float)userData.totalGame) * 100.0f, 1));
+                else return (float)(Math.Round(((float)userData.gameWinIn20 / userData.totalGame) * 100.0f, 1));
             }
         } }
 

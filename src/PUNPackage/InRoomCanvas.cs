@@ -113,7 +113,7 @@ namespace PUNPackage
         void RemovePlayer(PhotonPlayer photonPlayer)
         {
             // Rows are matched by PhotonPlayer reference; with no match (-1) nothing changes.
-            int index = _listPlayerInRoom.FindIndex(x => ((PlayerListing)x).photonPlayer == photonPlayer);
+            int index = _listPlayerInRoom.FindIndex(x => x.photonPlayer == photonPlayer);
             if (index != -1)
             {
                 Destroy(_listPlayerInRoom[index].gameObject);

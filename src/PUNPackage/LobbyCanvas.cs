@@ -58,7 +58,7 @@ namespace PUNPackage
         void RoomReceived(RoomInfo room) //add new room to lobby or update room infomation
         {
             //find index room current
-            int index = _listRoomCurrent.FindIndex(x => ((RoomListing)x).nameRoom == room.Name);
+            int index = _listRoomCurrent.FindIndex(x => x.nameRoom == room.Name);
 
             if(index == -1 && room.IsVisible == true) //new room and this is the room nomal
             {
@@ -72,7 +72,7 @@ namespace PUNPackage
 
             if(index != -1)
             {
-                _listRoomCurrent[index].GetComponent<RoomListing>().UpdateRoomListing(room);
+                _listRoomCurrent[index].UpdateRoomListing(room);
             }
 
 

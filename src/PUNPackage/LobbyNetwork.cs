@@ -112,7 +112,7 @@ namespace PUNPackage
         /// </summary>
         public  int NumbRegionConvert(CloudRegionCode region)
         {
-            int index = regionServer.FindIndex(x => ((RegionServer)x).cloudRegion == region);
+            int index = regionServer.FindIndex(x => x.cloudRegion == region);
             return regionServer[index].numb;
         }
 
@@ -121,7 +121,7 @@ namespace PUNPackage
         /// </summary>
         public  CloudRegionCode EnumRegionConvert(int numbRegion)
         {
-            int index = regionServer.FindIndex(x => ((RegionServer)x).numb == numbRegion);
+            int index = regionServer.FindIndex(x => x.numb == numbRegion);
             return regionServer[index].cloudRegion;
         }
         #endregion
