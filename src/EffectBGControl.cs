@@ -40,8 +40,7 @@ public class EffectBGControl : MonoBehaviour
       rangeSpawn = up.GetComponent<RectTransform>().sizeDelta.x / 2;
       for (int i = 0; i < up.childCount; i++)
       {
-        var _effect = up.GetChild(i).GetComponent<EffectBG>();
-        effect.Add(_effect);
+        effect.Add(up.GetChild(i).GetComponent<EffectBG>());
         // corou stays the same length as effect, so both lists share an index.
         corou.Add(null);
       }

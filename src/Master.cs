@@ -251,9 +251,7 @@ public class Master : MonoBehaviour
     /// </summary>
     public static bool RandomRate(int rate)
     {
-      bool res = false;
-      if (UnityEngine.Random.Range(0, 100) < rate) res = true;
-      return res;
+      return UnityEngine.Random.Range(0, 100) < rate;
     }
 
     /// <summary>

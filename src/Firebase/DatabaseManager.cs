@@ -420,7 +420,6 @@ public class DatabaseManager : MonoBehaviour
     }
     public void CheckIdUserInFirebase(string id, System.Action<bool> OnCheckDone = null)
     {
-        bool check = false;
         reference
                 .Child("UsersData")
                 .GetValueAsync().ContinueWith(task =>
@@ -432,16 +431,7 @@ public class DatabaseManager : MonoBehaviour
                     }
                     else if (task.IsCompleted)
                     {
-                        if (task.Result.Child(id).Value == null)
-                        {
-                            check = false;
-                        }
-                        else
-                        {
-
-                            check = true;
-                        }
-                        OnCheckDone?.Invoke(check);
+                        OnCheckDone?.Invoke(task.Result.Child(id).Value != null);
                     }
                 });
 

@@ -117,8 +117,7 @@ namespace Gameplay
             Master.playerNetwork.gameIsReady = null;
 
             // random gamemode
-            int rndMode = UnityEngine.Random.Range(0, 2);
-            gameplayMode = (GAMEMODE)rndMode;
+            gameplayMode = (GAMEMODE)UnityEngine.Random.Range(0, 2);
         }
 
         void Start()
@@ -407,7 +406,7 @@ namespace Gameplay
             isPlay = false;
 
             // The win is judged from player one, the player on this device.
-            bool isWin = currentHp1 > 0 ? true : false;
+            bool isWin = currentHp1 > 0;
 
             if (!isEndGame)
             {
@@ -437,7 +436,7 @@ namespace Gameplay
                 int result = listCurrentRandom_1[rndNum];
                 listCurrentRandom_1.RemoveAt(rndNum);
 
-                return result; ;
+                return result;
             }
             else
             {
@@ -450,7 +449,7 @@ namespace Gameplay
                 int result = listCurrentRandom_2[rndNum];
                 listCurrentRandom_2.RemoveAt(rndNum);
 
-                return result; ;
+                return result;
             }
         }
 

@@ -284,7 +284,7 @@ namespace Gameplay
                 {
                     // Both Graph requests run in parallel and finish in any order. Each one falls
                     // back to its own default on error.
-                    FB.API($"{idCompetitor}" + "?fields=name", HttpMethod.GET, result =>
+                    FB.API(idCompetitor + "?fields=name", HttpMethod.GET, result =>
                     {
                         if (result.Error == null)
                         {
