@@ -78,7 +78,7 @@ public class Master : MonoBehaviour
       if (!loadAble) return;
       if (databaseManager.isDatabaseReadly && lobbyNetwork.isConnectedToMaster)
       {
-        loadSceneManager.LoadScene(nameScene, false, 0.3f, null);
+        loadSceneManager.LoadScene(nameScene, false, General.timeLoadBG, null);
 
         googleAdmobView.SetupAds(
           databaseManager.adsInfor.idBannerA,

@@ -169,9 +169,9 @@ namespace Gameplay
                     DisplayInforPlayersInGame(idCompetitor);
                     break;
             }
-            // Any gameplayMode other than 0 maps to skin index 1, so every skin array needs
+            // Any gameplayMode other than NORMAL maps to skin index 1, so every skin array needs
             // exactly two entries.
-            int mode = (int)SceneControl.Instance.gameplayMode == 0 ? 0 : 1;
+            int mode = SceneControl.Instance.gameplayMode == GAMEMODE.NORMAL ? 0 : 1;
             bg.GetComponent<Image>().sprite = Master.gameAsset.bgGameplay[mode];
             for (int i = 0; i < 2; i++)
             {

@@ -66,7 +66,7 @@ namespace PUNPackage
             // The loading effect is closed only when connecting from the Menu scene.
             if(Master.loadSceneManager.nameCurrentScene == "Menu")
             {
-                Master.loadSceneManager.EffectLoadScene(false, 0.3f, null);
+                Master.loadSceneManager.EffectLoadScene(false, General.timeLoadBG, null);
             }
 
             //photon join default lobby ( all room run in lobby)

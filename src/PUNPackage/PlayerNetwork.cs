@@ -107,7 +107,7 @@ namespace PUNPackage
         [PunRPC]
         void RPC_LoadGameOthers()
         {
-            Master.loadSceneManager.LoadScene(nameSceneGameplay, true, 0.3f,null);
+            Master.loadSceneManager.LoadScene(nameSceneGameplay, true, General.timeLoadBG,null);
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace PUNPackage
                 {
                     PhotonNetwork.room.IsOpen = false;
                     PhotonNetwork.room.IsVisible = false;
-                    Master.loadSceneManager.LoadScene( nameSceneGameplay, true, 0.3f, null);
+                    Master.loadSceneManager.LoadScene( nameSceneGameplay, true, General.timeLoadBG, null);
                 }
 
             }
