@@ -230,14 +230,14 @@ namespace Gameplay
 					}
 					else
 					{
-						int laneP1 = SceneControl.Instance.laneChoosing[1];
+						int laneAI = SceneControl.Instance.laneChoosing[1];
 						// This adds the next queued sheep for both sides; a lane changes only when
 						// the AI would be weaker there.
-						if (StrengthOnLane(laneP1, false) + Master.gameAsset.StrengthSheep(SceneControl.Instance.listRandomSheep2[1]) <
-						StrengthOnLane(laneP1, true) + Master.gameAsset.StrengthSheep(SceneControl.Instance.listRandomSheep1[1]))
+						if (StrengthOnLane(laneAI, false) + Master.gameAsset.StrengthSheep(SceneControl.Instance.listRandomSheep2[1]) <
+						StrengthOnLane(laneAI, true) + Master.gameAsset.StrengthSheep(SceneControl.Instance.listRandomSheep1[1]))
 						{
 							var listLane = new List<int> { 0, 1, 2, 3 };
-							listLane.Remove(laneP1);
+							listLane.Remove(laneAI);
 							// When ahead on health, it goes to the lane where the human is
 							// weakest. When behind, it looks for the lane where the human does the
 							// most damage.
@@ -405,45 +405,45 @@ namespace Gameplay
 		private int MinStrengthOfListLane(List<int> listLane)
 		{
 			var listStrength = new Dictionary<int, int>();
-			var test = new List<int>();
+			var strengthValues = new List<int>();
 			for (int i = 0; i < listLane.Count; i++)
 			{ // create list strength
 				listStrength.Add(listLane[i], StrengthOnLane(listLane[i], true));
-				test.Add(StrengthOnLane(listLane[i], true));
+				strengthValues.Add(StrengthOnLane(listLane[i], true));
 			}
 
 			// On a tie, FirstOrDefault gives the first matching lane in listLane order. An empty
 			// list throws at Min.
-			var min = test.Min(); // find min
+			var min = strengthValues.Min(); // find min
 			return listStrength.FirstOrDefault(x => x.Value == min).Key; // return min strength lane
 		}
 
 		private int MaxStrengthOfListLane(List<int> listLane)
 		{
 			Dictionary<int, int> listStrength = new Dictionary<int, int>();
-			var test = new List<int>();
+			var strengthValues = new List<int>();
 			for (int i = 0; i < listLane.Count; i++)
 			{ // create list strength
 				listStrength.Add(listLane[i], StrengthOnLane(listLane[i], true));
-				test.Add(StrengthOnLane(listLane[i], true));
+				strengthValues.Add(StrengthOnLane(listLane[i], true));
 			}
 
-			var max = test.Max(); // find max
+			var max = strengthValues.Max(); // find max
 			return listStrength.FirstOrDefault(x => x.Value == max).Key; // return max strength lane
 		}
 
 		private int MaxDameOfListLane(List<int> listLane)
 		{
 			Dictionary<int, int> listDame = new Dictionary<int, int>();
-			var test = new List<int>();
+			var dameValues = new List<int>();
 			for (int i = 0; i < listLane.Count; i++)
 			{ // create list dame
 				listDame.Add(listLane[i], DameOnLane(listLane[i], true));
-				test.Add(DameOnLane(listLane[i], true));
+				dameValues.Add(DameOnLane(listLane[i], true));
 			}
 
 			// Ties go to the earliest lane in listLane. An empty list throws at Max.
-			var max = test.Max(); // find max
+			var max = dameValues.Max(); // find max
 			return listDame.FirstOrDefault(x => x.Value == max).Key; // return max dame lane
 		}
 

@@ -101,8 +101,8 @@ namespace Gameplay
 
         void OnCollisionEnter2D(Collision2D collision)
         {
-            var x = collision.gameObject.GetComponent<SheepControl>();
-            if (x == null)
+            var otherSheep = collision.gameObject.GetComponent<SheepControl>();
+            if (otherSheep == null)
             {
                 return;
             }
@@ -111,11 +111,11 @@ namespace Gameplay
                 // A teammate was hit from behind. This animal joins the tail of the chain, and
                 // leadHero is copied from the one it hit. That leadHero must already be set, with
                 // a leadEnemy, or the next lines throw.
-                if (x.isPlayer1 == isPlayer1)
+                if (otherSheep.isPlayer1 == isPlayer1)
                 {
                     state = STATESHEEP.NOTFIRST;
-                    x.behindHero = this;
-                    leadHero = x.leadHero;
+                    otherSheep.behindHero = this;
+                    leadHero = otherSheep.leadHero;
                     leadHero.listHeroAlly = leadHero.ListSheepInArray();
                     // Both the ally list and the enemy's view of this team are rebuilt, so the
                     // next enemy contact counts the new member.
@@ -124,7 +124,7 @@ namespace Gameplay
                     UpdateSpeedOfList(ref _listHeroAlly, ref leadHero.listSheepEnemy);
                     PlayAniEffect();
                 }
-                else if (x.isPlayer1 != isPlayer1)
+                else if (otherSheep.isPlayer1 != isPlayer1)
                 {
                     state = STATESHEEP.FIRST;
                     if (isPlayer1)
@@ -132,9 +132,9 @@ namespace Gameplay
                         strengthText[0].transform.parent.gameObject.SetActive(true);
                     }
                     leadHero = this;
-                    leadEnemy = x;
+                    leadEnemy = otherSheep;
                     listHeroAlly = ListSheepInArray();
-                    listSheepEnemy = x.ListSheepInArray();
+                    listSheepEnemy = otherSheep.ListSheepInArray();
                     var _listHeroAlly = ListSheepInArray();
                     UpdateSpeedOfList(ref _listHeroAlly, ref listSheepEnemy);
                     if (isPlayer1)

@@ -62,10 +62,10 @@ namespace PUNPackage
             LobbyCanvas.Instance.transform.localScale = Vector3.zero; //hide lobby canvas
             nameRoom.text = PhotonNetwork.room.Name;
 
-            PhotonPlayer[] judul = PhotonNetwork.playerList;
-            for (int i = 0, length = judul.Length; i < length; i++)
+            PhotonPlayer[] players = PhotonNetwork.playerList;
+            for (int i = 0, length = players.Length; i < length; i++)
             {
-                AddPlayerInRoom(judul[i]);
+                AddPlayerInRoom(players[i]);
             }
             // Runs after every row exists, because it only walks _listPlayerInRoom.
             UpdateHostPlayer();
