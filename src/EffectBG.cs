@@ -36,7 +36,7 @@ public class EffectBG : MonoBehaviour
 
     private void Rotation(float duration)
     {
-      tweenRotate = DOTweenManager.TweenRotation(gameObject, new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 360f), duration, () => 
+      tweenRotate = DOTweenManager.TweenRotation(gameObject, Vector3.zero, new Vector3(0f, 0f, 360f), duration, () => 
       {
         Rotation(duration);
       }, RotateMode.FastBeyond360);

@@ -46,10 +46,10 @@ public class SheepAni : MonoBehaviour
             image.sprite = Master.gameAsset.sheepDetail[id].idleSprite;
             // Squashes and restores over 0.4 s each, then calls itself, so idle keeps breathing
             // until Scale is killed.
-            Scale = DOTweenManager.TweenScale(gameObject, new Vector3(1, 1, 1), new Vector3(0.98f, 0.96f, 1), 0.4f
+            Scale = DOTweenManager.TweenScale(gameObject, Vector3.one, new Vector3(0.98f, 0.96f, 1), 0.4f
             ,()=>
             {
-              Scale = DOTweenManager.TweenScale(gameObject, gameObject.transform.localScale, new Vector3(1, 1, 1), 0.4f, 
+              Scale = DOTweenManager.TweenScale(gameObject, gameObject.transform.localScale, Vector3.one, 0.4f, 
               () => {
                 SheepAnimation(SHEEPANITYPE.IDLE);
               }, Ease.InOutQuad);
@@ -60,7 +60,7 @@ public class SheepAni : MonoBehaviour
             // frames show at normal size.
             DOTweenManager.KillTween(Scale);
             Master.StopAnimation(jumpCorou);
-            gameObject.transform.localScale = new Vector3(1, 1, 1);
+            gameObject.transform.localScale = Vector3.one;
             jumpCorou = Master.PlayAnimation(image, Master.gameAsset.sheepDetail[id].listJump, 0.5f, false, () => 
             {
               SheepAnimation(SHEEPANITYPE.IDLE);
